@@ -1,0 +1,162 @@
+using CefSharp;
+using com.sap.nw.nwbc.browser.chromium.util;
+using System;
+using System.Windows.Input;
+
+namespace com.sap.nw.nwbc.browser.chromium.Handler
+{
+    public class KeyboardHandler : IKeyboardHandler
+    {
+        /// <summary>
+        /// called when the dev tools shall be opened
+        /// </summary>
+        public Action InternalShowDevTools;
+        /// <summary>
+        /// called if the user changed the zoom level
+        /// </summary>
+        public Action<ZoomDirection> UserZoomLevelChange;
+        /// <summary>
+        /// called when the user triggered a refresh
+        /// </summary>
+        public Action UserRefresh;
+        /// <summary>
+        /// called when the user triggered a new window
+        /// </summary>
+        public Action UserNewWindow;
+        /// <summary>
+        /// called if the user released a special system key
+        /// </summary>
+        public Action UserSysKeyUp;
+        /// <summary>
+        /// called when a keyboard key gesture happened
+        /// </summary>
+        public Func<KeyGesture, bool> OnKeyGesture;
+
+        public bool OnPreKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey, ref bool isKeyboardShortcut)
+        {
+            Key key = KeyInterop.KeyFromVirtualKey(windowsKeyCode);
+
+            // Consuming Alt or F10 key-up keeps Chromium from handling it and lets the host handle
+            // the menu key.
+            if (isSystemKey && type == KeyType.KeyUp)  // == WM_KEYUP
+            {
+                if (key == Key.LeftAlt || key == Key.F10) // => WM_SYSKEYUP
+                {
+                    UserSysKeyUp?.Invoke();
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public bool OnKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
+        {
+            if (type == KeyType.RawKeyDown && windowsKeyCode == 0x7B)  // == WM_KEYDOWN; F12 key
+            {
+                InternalShowDevTools?.Invoke();
+                return true;
+            }
+            if (type == KeyType.RawKeyDown && windowsKeyCode == 0x74)  // == WM_KEYDOWN; F5 key
+            {
+                UserRefresh?.Invoke();
+                return true;
+            }
+            // Requires Control exactly. With Shift or Alt also held, the event falls through to
+            // the gesture check below.
+            if (type == KeyType.RawKeyDown && modifiers == CefEventFlags.ControlDown)  // == WM_KEYDOWN;  CONTROL keys
+            {
+                // 0xBD and 0xBB are the minus and plus (equals) keys on the main keyboard; the
+                // numpad keys are not matched here.
+                if (windowsKeyCode == 0xBD)
+                {
+                    UserZoomLevelChange?.Invoke(ZoomDirection.Down);
+                    return true;
+                }
+                if (windowsKeyCode == 0xBB)
+                {
+                    UserZoomLevelChange?.Invoke(ZoomDirection.Up);
+                    return true;
+                }
+                if ( windowsKeyCode == 0x30)
+                {
+                    UserZoomLevelChange?.Invoke(ZoomDirection.Reset);
+                    return true;
+                }
+                if( windowsKeyCode == 0x4E)
+                {
+                    UserNewWindow?.Invoke();
+                    return true;
+                }
+                if (windowsKeyCode == 0x52)
+                {
+                    UserRefresh?.Invoke();
+                    return true;
+                }
+            }
+
+            try
+            {
+                if (type == KeyType.RawKeyDown)  // == WM_KEYDOWN
+                {
+                    Key key = KeyInterop.KeyFromVirtualKey(windowsKeyCode);
+                    ModifierKeys modifierKeys = ConvertModifier(modifiers);
+
+                    bool inRange = key >= Key.F1 && key <= Key.F24; // without modifiers only function keys are checked as shortcuts
+                    // F10 alone is consumed without being passed to OnKeyGesture.
+                    if ( modifierKeys == ModifierKeys.None && key == Key.F10) // + ALT alone is fine
+                    {
+                        return true;
+                    }
+                    if( modifierKeys == ModifierKeys.Alt)
+                    {
+                        if ( key == Key.LeftAlt || key == Key.RightAlt)
+                        {
+                            return true;
+                        }
+                    }
+                    // OnKeyGesture must be assigned; it is invoked without a null check.
+                    if ( modifierKeys != ModifierKeys.None || inRange)
+                    {
+                        KeyGesture keyGesture = new KeyGesture(key, modifierKeys);
+                        bool result = OnKeyGesture.Invoke(keyGesture);
+
+                        return result;
+                    }
+                }
+            }
+            catch (NotSupportedException)
+            {
+                // not every key and modifier combination is supported as a key gesture; such key events are ignored
+            }
+
+            return false;
+        }
+
+        #region private functions
+
+        /// <summary>
+        /// Converts the Control, Alt and Shift flags into WPF ModifierKeys. All other CEF flags are
+        /// dropped.
+        /// </summary>
+        private ModifierKeys ConvertModifier(CefEventFlags modifiers)
+        {
+            ModifierKeys retVal = ModifierKeys.None;
+            if ((modifiers & CefEventFlags.ControlDown) == CefEventFlags.ControlDown)
+            {
+                retVal = ModifierKeys.Control;
+            }
+            if ((modifiers & CefEventFlags.AltDown) == CefEventFlags.AltDown)
+            {
+                retVal |= ModifierKeys.Alt;
+            }
+            if ((modifiers & CefEventFlags.ShiftDown) == CefEventFlags.ShiftDown)
+            {
+                retVal |= ModifierKeys.Shift;
+            }
+
+            return retVal;
+        }
+
+        #endregion private functions
+    }
+}

@@ -11,7 +11,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Input;
-using System.Windows.Threading;
 using CefSharp;
 using CefSharp.WinForms;
 using CefSharp.WinForms.Internals;
@@ -25,7 +24,6 @@ using com.sap.nw.nwbc.util.trace;
 using com.sap.nw.nwbc.util.trace.ambit;
 using com.sap.nw.nwbc.util.win32;
 using NwbcCefWrapper.ObjectWrapper;
-using NwbcTranslation.api;
 
 namespace com.sap.nw.nwbc.browser.chromium
 {
@@ -1144,7 +1142,7 @@ namespace com.sap.nw.nwbc.browser.chromium
         {
             get
             {
-                var item = new List<SearchFeatures> {SearchFeatures.Next, SearchFeatures.Previous, SearchFeatures.Restart, SearchFeatures.StartSearch, SearchFeatures.CaseSensitive, SearchFeatures.WholeWord};
+                var item = new List<SearchFeatures> {model.api.runtime.SearchFeatures.Next, model.api.runtime.SearchFeatures.Previous, model.api.runtime.SearchFeatures.Restart, model.api.runtime.SearchFeatures.StartSearch, model.api.runtime.SearchFeatures.CaseSensitive, model.api.runtime.SearchFeatures.WholeWord};
                 return item;
             }                                                                              
         }
@@ -1286,7 +1284,7 @@ namespace com.sap.nw.nwbc.browser.chromium
                                         int mouseWheelHorizontal = Native.Hiword(message.WParam.ToInt32());
                                         // A positive high word zooms in. Zero or negative zooms
                                         // out.
-                                        ZoomDirection direction = mouseWheelHorizontal > 0 ? ZoomDirection.In : ZoomDirection.Out;
+                                        ZoomDirection direction = mouseWheelHorizontal > 0 ? ZoomDirection.Up : ZoomDirection.Down;
 
                                         // The zoom changes only when the zoom handler yields a
                                         // level. The same rule applies to keyboard zoom.

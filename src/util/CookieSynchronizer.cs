@@ -7,7 +7,7 @@ using System.Collections.Generic;
 namespace com.sap.nw.nwbc.browser.chromium.util
 {
     using System.Threading.Tasks;
-    using WinForms;
+    using CefSharp.WinForms;
     using TraceNwbc = global::com.sap.nw.nwbc.util.trace.ambit.Ambits.Chrome;
     /// <summary>
     /// Singleton that copies cookies both ways between the central cookie store and the global CEF

@@ -6,7 +6,7 @@ using System.Linq;
 namespace com.sap.nw.nwbc.browser.chromium.util
 {
     using TraceCef = global::com.sap.nw.nwbc.util.trace.ambit.Ambits.Chrome;
-    using WinForms;
+    using CefSharp.WinForms;
     /// <summary>
     /// Tracks openers and their popups by browser id, so an opener marked for disposing is disposed
     /// only after its last popup is cleaned up.
@@ -37,17 +37,17 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 {
                     owner.RemovePopup(id);
                 }
-                if (_popupOwners.ContainsKey(id) && !_popupOwners[id].HasPopups)
+                if (_popupOwners.ContainsKey(owner.InstanceNo) && !owner.HasPopups)
                 {
-                    var popupOwner = _popupOwners[id];
+                    var popupOwner = owner;
                     if (popupOwner.Disposing)
                     {
                         Log<TraceCef>.Verbose("Last popup was disposed and removed from a popup owner => finally dispose also the ");
                         ChromiumWebBrowser.Output($"[{popupOwner.InstanceNo}] Last children popup was disposed and removed => finally dispose the opener control");
-                        _popupOwners[id].Browser.Dispose();
+                        popupOwner.Browser.Dispose();
                         ChromiumWebBrowser.Output($"[{id}] Disposed the opener instance");
                     }
-                    _popupOwners.Remove(id);
+                    _popupOwners.Remove(owner.InstanceNo);
                 }
             }
             else

@@ -1,5 +1,4 @@
 using CefSharp;
-using com.sap.nw.nwbc.browser.util;
 using com.sap.nw.nwbc.config;
 using com.sap.nw.nwbc.util;
 using com.sap.nw.nwbc.util.cookiestore;

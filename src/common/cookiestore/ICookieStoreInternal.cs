@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace com.sap.nw.nwbc.util.cookiestore
+{
+    public interface ICookieStoreInternal
+    {
+        IEnumerable<CookieData> GetAllCookies();
+    }
+}

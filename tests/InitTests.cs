@@ -3,7 +3,7 @@ using CefSharp;
 using com.sap.nw.nwbc.browser.chromium;
 using Xunit;
 
-namespace ChromiumBrowserCtrl.Tests
+namespace BrowserCtrlTests
 {
     public class InitTests
     {
@@ -11,7 +11,7 @@ namespace ChromiumBrowserCtrl.Tests
         public void FirstControlInitializesCefFromTheSettings()
         {
             using (var form = new Form())
-            using (var browser = new com.sap.nw.nwbc.browser.chromium.ChromiumBrowserCtrl())
+            using (var browser = new ChromiumBrowserCtrl())
             {
                 form.Controls.Add((Control)browser.Control);
                 Assert.True(Cef.IsInitialized);

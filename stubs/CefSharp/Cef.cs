@@ -64,11 +64,16 @@ namespace CefSharp
             try
             {
                 var uri = new Uri(url);
-                var netCookie = new System.Net.Cookie(cookie.Name, cookie.Value, cookie.Path ?? "/", cookie.Domain ?? "")
+                // A cookie without domain or path takes the address's host and the root path.
+                var netCookie = new System.Net.Cookie(cookie.Name, cookie.Value) { Secure = cookie.Secure, HttpOnly = cookie.HttpOnly };
+                if (!string.IsNullOrEmpty(cookie.Domain))
                 {
-                    Secure = cookie.Secure,
-                    HttpOnly = cookie.HttpOnly
-                };
+                    netCookie.Domain = cookie.Domain;
+                }
+                if (!string.IsNullOrEmpty(cookie.Path))
+                {
+                    netCookie.Path = cookie.Path;
+                }
                 if (cookie.Expires.HasValue)
                 {
                     netCookie.Expires = cookie.Expires.Value;

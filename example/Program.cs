@@ -79,7 +79,7 @@ namespace ChromiumBrowserCtrl.Example
             // The stand-in's widget takes the keys, so it gets the focus once the window is shown.
             Shown += (s, e) =>
             {
-                ((Control)_browser.Control).Controls[0].Focus(); ((Control)_browser.Control).Controls[0].PreviewKeyDown += (s2, e2) => Console.WriteLine($"DBG {e2.KeyData} {e2.KeyValue} {e2.Control}");
+                ((Control)_browser.Control).Controls[0].Focus();
                 if (url != null)
                 {
                     _browser.Navigate(url);

@@ -31,10 +31,14 @@ namespace BrowserCtrlTests
 {
     internal static class Seed
     {
+        /// <summary>The download folder of tests/App.config; Settings.Init takes it only when it exists.</summary>
+        public const string DownloadFolder = "/tmp/ctrl-test-downloads";
+
         /// <summary>A central-store cookie from before the first control: Settings.Init's cookie copy must bring it to Chromium.</summary>
         [ModuleInitializer]
         internal static void BeforeFirstControl()
         {
+            Directory.CreateDirectory(DownloadFolder);
             CookieHandler.Instance.GetInternalCookieStore().Add(new Uri("http://seed.test/"), new System.Net.Cookie("seeded", "yes"), "", false);
         }
     }

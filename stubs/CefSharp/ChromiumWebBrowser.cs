@@ -195,8 +195,8 @@ namespace CefSharp.WinForms
             bool isSystemKey = e.Alt || e.KeyCode == Keys.Menu || e.KeyCode == Keys.F10;
             bool isShortcut = false;
             var handler = KeyboardHandler;
-            if (handler != null && (handler.OnPreKeyEvent(this, _browser, type, e.KeyValue, 0, flags, isSystemKey, ref isShortcut)
-                || handler.OnKeyEvent(this, _browser, type, e.KeyValue, 0, flags, isSystemKey)))
+            if (handler != null && (handler.OnPreKeyEvent(this, _browser, type, (int)e.KeyCode, 0, flags, isSystemKey, ref isShortcut)
+                || handler.OnKeyEvent(this, _browser, type, (int)e.KeyCode, 0, flags, isSystemKey)))
             {
                 e.Handled = true;
                 return;
@@ -206,7 +206,7 @@ namespace CefSharp.WinForms
                 return;
             }
             // The page gets the key; with nothing focusable in it, Tab leaves the page.
-            _browser.Document.KeyDown(e.KeyValue, e.Control, e.Alt, e.Shift);
+            _browser.Document.KeyDown((int)e.KeyCode, e.Control, e.Alt, e.Shift);
             if (e.KeyCode == Keys.Tab)
             {
                 FocusHandler?.OnTakeFocus(this, _browser, !e.Shift);

@@ -19,7 +19,7 @@ namespace CefSharp
         private static readonly Regex TitleTag = new Regex("<title[^>]*>(.*?)</title>", Options);
         private static readonly Regex LinkTag = new Regex("<link\\b[^>]*>", Options);
         private static readonly Regex ScriptTag = new Regex("<script\\b([^>]*)>(.*?)</script>", Options);
-        private static readonly Regex Hidden = new Regex("<head\\b.*?</head>|<script\\b.*?</script>|<style\\b.*?</style>", Options);
+        private static readonly Regex Hidden = new Regex("<head\\b.*?</head>|<title\\b.*?</title>|<script\\b.*?</script>|<style\\b.*?</style>", Options);
 
         private readonly Browser _browser;
         private readonly string _url;
@@ -40,7 +40,7 @@ namespace CefSharp
             Text = Regex.Replace(WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
 
             _engine.SetValue("__log", new Action<string>(Log));
-            _engine.SetValue("__open", new Action<string>(browser.OpenPopup));
+            _engine.SetValue("__open", new Action<string>(target => browser.OpenPopup(target == "" ? "" : Resolve(target) ?? target)));
             _engine.SetValue("__href", url);
             _engine.Execute("var window = this; var location = { href: __href };"
                 + "var console = { log: function () { __log(Array.prototype.join.call(arguments, ' ')); } };"

@@ -10,7 +10,7 @@ namespace com.sap.nw.nwbc.model.api.runtime
 {
     /// <summary>
     /// Base of the browser controls. The plain properties raise PropertyChanged only on a change,
-    /// and every change also reaches the virtual OnPropertyChanged.
+    /// and every change also reaches the abstract OnPropertyChanged.
     /// </summary>
     public abstract class SapBrowser : INotifyPropertyChanged, IDisposable
     {
@@ -106,9 +106,7 @@ namespace com.sap.nw.nwbc.model.api.runtime
         /// <summary>
         /// Hook for derived controls; the base subscribes it to its own PropertyChanged.
         /// </summary>
-        public virtual void OnPropertyChanged(object sender, PropertyChangedEventArgs args)
-        {
-        }
+        public abstract void OnPropertyChanged(object sender, PropertyChangedEventArgs args);
 
         public virtual void Dispose()
         {

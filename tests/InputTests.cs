@@ -111,11 +111,13 @@ namespace BrowserCtrlTests
                 host.Browser.Find("one", none, false);
                 host.Browser.Find("one", none, false);
                 host.Browser.Find("One", new List<MatchOptions> { MatchOptions.CaseSensitive }, true);
+                host.Browser.Find("one", none, true);
+                host.Browser.Find("one", none, true);
                 host.Browser.StopFinding();
                 host.Browser.Find("one", none, true);
                 host.Browser.Find("three", none, true);
 
-                Assert.Equal(new[] { "3/1", "3/2", "3/1", "3/3", "1/1", "3/1", "0/0" }, results);
+                Assert.Equal(new[] { "3/1", "3/2", "3/1", "3/3", "1/1", "3/1", "3/2", "3/1", "0/0" }, results);
                 Assert.True(host.Browser.DisplaySearchBar);
                 Assert.Contains(SearchFeatures.CaseSensitive, host.Browser.SearchFeatures);
             }

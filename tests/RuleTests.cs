@@ -81,7 +81,7 @@ namespace BrowserCtrlTests
         [InlineData("http://a.b.example.com/", "http://c.d.example.com/", 3, false)]
         [InlineData("http://example.com/", "http://example.org/", 2, false)]
         [InlineData("http://127.0.0.1:1/", "http://127.0.0.1:2/", 2, true)]
-        [InlineData("http://127.0.0.1/", "http://127.0.0.2/", 2, false)]
+        [InlineData("http://127.1.0.1/", "http://127.2.0.1/", 2, false)]
         [InlineData("http://intranet/", "http://portal/", 2, false)]
         [InlineData("relative/url", "http://example.com/", 2, false)]
         public void SameOriginComparesTheLastDomainLevels(string main, string subFrame, int level, bool expected)

@@ -48,6 +48,19 @@ namespace BrowserCtrlTests
         }
 
         [Fact]
+        public void HttpsPagesHaveAMediumHighSecurityLevel()
+        {
+            using (var host = new Host())
+            {
+                // tests/App.config asks Chromium to ignore certificate errors: the certificate is self-signed.
+                host.Load(PageServer.ServeOnceOverTls("<title>secure</title>"));
+
+                Assert.Equal("secure", host.Browser.DocumentTitle);
+                Assert.Equal(SecurityEncryptionLevel.MediumHigh, host.Browser.SecurityLevel);
+            }
+        }
+
+        [Fact]
         public void PostDataIsPostedWithHeadersAndCookiesAfterTheInterceptionGet()
         {
             using (var server = new PageServer())

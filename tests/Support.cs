@@ -4,9 +4,11 @@ using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -130,6 +132,31 @@ namespace BrowserCtrlTests
         }
 
         public void Dispose() => _listener.Close();
+
+        /// <summary>Serves one page once over TLS with the self-signed tests/localhost.pfx; returns its address.</summary>
+        public static string ServeOnceOverTls(string html)
+        {
+            var certificate = new X509Certificate2(Path.Combine(AppDomain.CurrentDomain.SetupInformation.ApplicationBase, "localhost.pfx"), "");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                using (var tls = new SslStream(client.GetStream()))
+                {
+                    tls.AuthenticateAsServer(certificate);
+                    var reader = new StreamReader(tls);
+                    while (reader.ReadLine() != "")
+                    {
+                    }
+                    var reply = Encoding.UTF8.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nConnection: close\r\nContent-Length: "
+                        + Encoding.UTF8.GetByteCount(html) + "\r\n\r\n" + html);
+                    tls.Write(reply, 0, reply.Length);
+                }
+                listener.Stop();
+            });
+            return $"https://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+        }
     }
 
     /// <summary>A host form with the control docked in it, as a host program sets it up.</summary>

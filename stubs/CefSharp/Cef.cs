@@ -89,7 +89,8 @@ namespace CefSharp
 
         public Task<List<Cookie>> VisitUrlCookiesAsync(string url, bool includeHttpOnly)
         {
-            var cookies = Container(new Uri(url)).GetCookies(new Uri(url)).Cast<System.Net.Cookie>()
+            var address = new Uri(url);
+            var cookies = Container(address).GetCookies(address).Cast<System.Net.Cookie>()
                 .Where(c => includeHttpOnly || !c.HttpOnly)
                 .Select(c => new Cookie
                 {

@@ -105,11 +105,9 @@ namespace CefSharp
     {
         public int Width { get; set; }
         public int Height { get; set; }
-        public IntPtr ParentWindowHandle { get; private set; }
 
         public void SetAsChild(IntPtr parentHandle, int left, int top, int right, int bottom)
         {
-            ParentWindowHandle = parentHandle;
             Width = right - left;
             Height = bottom - top;
         }

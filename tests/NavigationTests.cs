@@ -35,6 +35,7 @@ namespace BrowserCtrlTests
                 Assert.True(Pump.Until(() => completed != null && !host.Browser.Busy));
 
                 Assert.Equal(0, server.Hits("/a"));
+                Assert.Equal(1, server.Hits("/b"));
                 Assert.Equal(server.Url("/b"), completed.Url);
                 Assert.True(completed.IsMainFrame);
                 Assert.Same(completed, domLoaded);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using CefSharp;
 using com.sap.nw.nwbc.browser;
 using com.sap.nw.nwbc.browser.chromium.util;
@@ -65,6 +66,7 @@ namespace BrowserCtrlTests
                 var store = CookieHandler.Instance.GetInternalCookieStore();
                 store.Add(new Uri(Mirror), new System.Net.Cookie("kept", "1"), "", false);
                 store.Add(new Uri(Mirror), new System.Net.Cookie("zero", "0"), "", false);
+                server.Page("/echo", "<title>echo</title>");
                 server.Page("/set", "<title>set</title>", "Set-Cookie", "fine=1; Path=/, null=0; Path=/");
                 LogInfrastructure.TraceLevel = System.Diagnostics.TraceLevel.Verbose;
                 try
@@ -73,6 +75,10 @@ namespace BrowserCtrlTests
                     host.Load(server.Url("/set"));
                     Assert.True(Pump.Until(() => store.GetAllCookies().Any(c => c.Cookie.Name == "fine")));
                     Assert.DoesNotContain(store.GetAllCookies(), c => c.Cookie.Name == "null");
+                    // Mirrored back for its own host, the server's cookie is still sent and listed once.
+                    host.Load(server.Url("/echo"));
+                    lock (server.Requests) Assert.Single(Regex.Matches(server.Requests.Last().Headers["Cookie"], "fine=1"));
+                    Assert.Single(Regex.Matches(synchronizer.GetCookieRequestString(server.Url("/")), "fine=1"));
                     synchronizer.TraceCookies(Mirror);
                     var log = Path.Combine(LogInfrastructure.GetLogFolder(), "trace.#" + System.Diagnostics.Process.GetCurrentProcess().Id + ".log");
                     Assert.True(Pump.Until(() => ReadShared(log).Contains("TraceCookies: kept = ***")));

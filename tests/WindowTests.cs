@@ -90,22 +90,24 @@ namespace BrowserCtrlTests
         [Fact]
         public void ClosingLetsTheHostKeepThePageAndTryLeavePageReportsCompletion()
         {
+            using (var server = new PageServer())
             using (var kept = new Host())
             using (var closed = new Host())
             using (var leaving = new Host())
             {
+                server.Page("/close", "<title>close</title><script>window.close();</script>");
                 int closing = 0;
                 kept.Browser.Closing += (sender, args) => { closing++; args.Cancel = true; };
                 closed.Browser.Closing += (sender, args) => closing++;
                 bool? completed = null;
 
-                kept.Web.GetBrowser().CloseBrowser(false);
-                closed.Web.GetBrowser().CloseBrowser(false);
+                kept.Load(server.Url("/close"));
+                closed.Browser.Navigate(server.Url("/close"));
                 leaving.Browser.TryLeavePage(done => completed = done);
 
+                Assert.True(Pump.Until(() => closed.Web.IsDisposed));
                 Assert.Equal(2, closing);
                 Assert.False(kept.Web.GetBrowser().IsDisposed);
-                Assert.True(closed.Web.IsDisposed);
                 Assert.True(Pump.Until(() => completed == true));
             }
         }

@@ -81,6 +81,10 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
 
             var dataInBuffer = memoryStreamIn.ToArray();
             var rs = Encoding.UTF8.GetString(dataInBuffer);
+            if (Settings.TraceResponseFilter)
+            {
+                _sbDataIn.Append(rs);
+            }
 
             if (rs.IsSet() && !_injectionDone)
             {

@@ -64,9 +64,10 @@ namespace CefSharp
             try
             {
                 var uri = new Uri(url);
-                // A cookie without domain or path takes the address's host and the root path.
+                // A cookie without domain or path takes the address's host and the root path. One set for
+                // the address's own host is stored host-only, so it replaces the cookie the server set.
                 var netCookie = new System.Net.Cookie(cookie.Name, cookie.Value) { Secure = cookie.Secure, HttpOnly = cookie.HttpOnly };
-                if (!string.IsNullOrEmpty(cookie.Domain))
+                if (!string.IsNullOrEmpty(cookie.Domain) && !string.Equals(cookie.Domain.TrimStart('.'), uri.Host, StringComparison.OrdinalIgnoreCase))
                 {
                     netCookie.Domain = cookie.Domain;
                 }

@@ -75,13 +75,14 @@ namespace CefSharp.WinForms
             {
                 return;
             }
+            var initialAddress = Address;
             _browser = new Browser(this, _isPopup);
             IsBrowserInitialized = true;
             IsBrowserInitializedChanged?.Invoke(this, new IsBrowserInitializedChangedEventArgs(true));
             LifeSpanHandler?.OnAfterCreated(this, _browser);
-            if (!string.IsNullOrEmpty(Address))
+            if (!string.IsNullOrEmpty(initialAddress))
             {
-                Load(Address);
+                Load(initialAddress);
             }
         }
 

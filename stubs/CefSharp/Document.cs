@@ -1,7 +1,7 @@
 // Stand-in for a Chromium document (Chromium cannot run on these machines): reads the title,
 // icon links, scripts and text of the page's HTML and runs its scripts in a Jint engine whose
-// global object is window, with console.log, location.href, window.open and the registered
-// JavaScript objects. It renders nothing. Written from the callers here.
+// global object is window, with console.log, location.href, window.open, window.close and the
+// registered JavaScript objects. It renders nothing. Written from the callers here.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,10 +41,12 @@ namespace CefSharp
 
             _engine.SetValue("__log", new Action<string>(Log));
             _engine.SetValue("__open", new Action<string>(target => browser.OpenPopup(target == "" ? "" : Resolve(target) ?? target)));
+            _engine.SetValue("__close", new Action(() => browser.CloseBrowser(false)));
             _engine.SetValue("__href", url);
             _engine.Execute("var window = this; var location = { href: __href };"
                 + "var console = { log: function () { __log(Array.prototype.join.call(arguments, ' ')); } };"
-                + "function open(url) { __open(url == null ? '' : String(url)); return null; }");
+                + "function open(url) { __open(url == null ? '' : String(url)); return null; }"
+                + "function close() { __close(); }");
             foreach (var entry in ((JavascriptObjectRepository)browser.Host.JavascriptObjectRepository).Objects)
             {
                 _engine.SetValue(entry.Key, entry.Value);

@@ -41,12 +41,11 @@ namespace CefSharp
 
             _engine.SetValue("__log", new Action<string>(Log));
             _engine.SetValue("__open", new Action<string>(target => browser.OpenPopup(target == "" ? "" : Resolve(target) ?? target)));
-            _engine.SetValue("__close", new Action(() => browser.CloseBrowser(false)));
+            _engine.SetValue("close", new Action(() => browser.CloseBrowser(false)));
             _engine.SetValue("__href", url);
             _engine.Execute("var window = this; var location = { href: __href };"
                 + "var console = { log: function () { __log(Array.prototype.join.call(arguments, ' ')); } };"
-                + "function open(url) { __open(url == null ? '' : String(url)); return null; }"
-                + "function close() { __close(); }");
+                + "function open(url) { __open(url == null ? '' : String(url)); return null; }");
             foreach (var entry in ((JavascriptObjectRepository)browser.Host.JavascriptObjectRepository).Objects)
             {
                 _engine.SetValue(entry.Key, entry.Value);

@@ -1098,8 +1098,9 @@ namespace com.sap.nw.nwbc.browser.chromium
 
         public override void SetExternal(object windowExternal)
         {
-            // Only WindowExternalAbstract values are accepted. Anything else is silently ignored.
-            if (_external != null && windowExternal is WindowExternalAbstract ext)
+            // Only WindowExternalAbstract values are accepted. Anything else, or the object already
+            // set, is silently ignored.
+            if (_external != null && windowExternal is WindowExternalAbstract ext && ext != _windowExternal)
             {
                 _windowExternal = ext;
                 _external.AddWindowExternal(_windowExternal);
@@ -1278,10 +1279,10 @@ namespace com.sap.nw.nwbc.browser.chromium
                                     // The low word of WParam holds the key and button flags.
                                     // Equality with 0x0008 means Shift alone, with no other key or
                                     // mouse button down.
-                                    int mouseWheelDelta = Native.Loword(message.WParam.ToInt32());
+                                    int mouseWheelDelta = Native.Loword((int)message.WParam.ToInt64());
                                     if (mouseWheelDelta == 0x0008) // MK_SHIFT
                                     {
-                                        int mouseWheelHorizontal = Native.Hiword(message.WParam.ToInt32());
+                                        int mouseWheelHorizontal = Native.Hiword((int)message.WParam.ToInt64());
                                         // A positive high word zooms in. Zero or negative zooms
                                         // out.
                                         ZoomDirection direction = mouseWheelHorizontal > 0 ? ZoomDirection.Up : ZoomDirection.Down;
@@ -1411,8 +1412,8 @@ namespace com.sap.nw.nwbc.browser.chromium
             SecuritySettings.Instance.ChangeBrowserSettings(_browserCef.BrowserSettings, navData.Url);
 
             RegisterExternalJsObject();
-            // This re-attaches the existing window.external object to the new control's script
-            // repository.
+            // The proxy registered above re-attaches the existing window.external object to the new
+            // control's script repository, so this call leaves it as it is.
             SetExternal(_windowExternal);
 
             RegisterEventHandler();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using System.Windows.Input;
@@ -18,14 +19,14 @@ namespace BrowserCtrlTests
         private const string Tag = "<script src=\"res://x/a.js\" type=\"text/javascript\"></script>";
 
         /// <summary>Feeds the chunks to the filter as Chromium does, with an output buffer of the given size.</summary>
-        private static string Filter(IResponseFilter filter, int bufferSize, params string[] chunks)
+        private static string Filter(IResponseFilter filter, int bufferSize, params object[] chunks)
         {
             filter.InitFilter();
             var output = new MemoryStream();
             var buffer = new byte[bufferSize];
             foreach (var chunk in chunks)
             {
-                var dataIn = new MemoryStream(Encoding.UTF8.GetBytes(chunk));
+                var dataIn = new MemoryStream(chunk as byte[] ?? Encoding.UTF8.GetBytes((string)chunk));
                 FilterStatus status;
                 do
                 {
@@ -55,6 +56,11 @@ namespace BrowserCtrlTests
             var result = Filter(new InjectInlineScriptResponseFilter("res://x/a.js", "n1"), 4096, "", "<head>", "<head>");
 
             Assert.Equal("<head><script nonce=\"n1\" src=\"res://x/a.js\" type=\"text/javascript\"></script><head>", result);
+
+            // A character split across two chunks stays whole.
+            var page = Encoding.UTF8.GetBytes("<head>\u00e4</head>");
+            result = Filter(new InjectInlineScriptResponseFilter("res://x/a.js", null), 4096, page.Take(7).ToArray(), page.Skip(7).ToArray());
+            Assert.Equal("<head>" + Tag + "\u00e4</head>", result);
         }
 
         [Fact]

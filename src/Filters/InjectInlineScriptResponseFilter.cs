@@ -34,6 +34,11 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
 
         private static readonly Encoding Encoding = Encoding.UTF8;
 
+        /// <summary>
+        /// Keeps the bytes of a character that is split across two chunks until the next chunk.
+        /// </summary>
+        private readonly Decoder _decoder = Encoding.GetDecoder();
+
         private readonly StringBuilder _sbDataIn;
         private readonly StringBuilder _sbDataOut;
 
@@ -80,7 +85,9 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
             dataIn?.CopyTo(memoryStreamIn);
 
             var dataInBuffer = memoryStreamIn.ToArray();
-            var rs = Encoding.UTF8.GetString(dataInBuffer);
+            var chars = new char[_decoder.GetCharCount(dataInBuffer, 0, dataInBuffer.Length)];
+            _decoder.GetChars(dataInBuffer, 0, dataInBuffer.Length, chars, 0);
+            var rs = new string(chars);
             if (Settings.TraceResponseFilter)
             {
                 _sbDataIn.Append(rs);
@@ -88,9 +95,8 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
 
             if (rs.IsSet() && !_injectionDone)
             {
-                // The Contains checks are case-sensitive while the IndexOf calls ignore case, so
-                // only lowercase tags are matched here.
-                if (rs.Contains(Head))
+                // The tags are found whatever their case.
+                if (rs.IndexOf(Head, StringComparison.InvariantCultureIgnoreCase) >= 0)
                 {
                     var idx = rs.IndexOf(Head, StringComparison.InvariantCultureIgnoreCase);
                     rs = rs.Insert(idx + Head.Length, _scriptToInject);
@@ -100,12 +106,12 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
                     var htmlStartIdx = -1;
                     var insertPos = -1;
 
-                    if (rs.Contains(Html))
+                    if (rs.IndexOf(Html, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         htmlStartIdx = rs.IndexOf(Html, StringComparison.InvariantCultureIgnoreCase);
                         insertPos = rs.IndexOf(">", htmlStartIdx, StringComparison.InvariantCultureIgnoreCase);
                     }
-                    else if (rs.Contains(Doctype))
+                    else if (rs.IndexOf(Doctype, StringComparison.InvariantCultureIgnoreCase) >= 0)
                     {
                         htmlStartIdx = rs.IndexOf(Doctype, StringComparison.InvariantCultureIgnoreCase);
                         insertPos = rs.IndexOf(">", htmlStartIdx, StringComparison.InvariantCultureIgnoreCase);

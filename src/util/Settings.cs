@@ -142,10 +142,9 @@ namespace com.sap.nw.nwbc.browser.chromium.util
             {
                 settings.CefCommandLineArgs.Add("renderer-startup-dialog", "1");
             }
-            // A true value of EnableGpuAcceleration adds the disable-gpu switches, so the
-            // setting's effect is the reverse of its name.
+            // A false value of EnableGpuAcceleration adds the disable-gpu switches.
             configValue = GetConfigValue<bool>(CfgEnums.ChromiumPropertyEnableGpuAcceleration);
-            if (configValue == CefState.True)
+            if (configValue == CefState.False)
             {
                 settings.CefCommandLineArgs.Add("disable-gpu", "1");
                 settings.CefCommandLineArgs.Add("disable-gpu-compositing", "1");

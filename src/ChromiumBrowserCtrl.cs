@@ -1279,13 +1279,13 @@ namespace com.sap.nw.nwbc.browser.chromium
                                     // The low word of WParam holds the key and button flags.
                                     // Equality with 0x0008 means Shift alone, with no other key or
                                     // mouse button down.
-                                    int mouseWheelDelta = Native.Loword((int)message.WParam.ToInt64());
-                                    if (mouseWheelDelta == 0x0008) // MK_SHIFT
+                                    int keyState = Native.Loword((int)message.WParam.ToInt64());
+                                    if (keyState == 0x0008) // MK_SHIFT
                                     {
-                                        int mouseWheelHorizontal = Native.Hiword((int)message.WParam.ToInt64());
+                                        int wheelDelta = Native.Hiword((int)message.WParam.ToInt64());
                                         // A positive high word zooms in. Zero or negative zooms
                                         // out.
-                                        ZoomDirection direction = mouseWheelHorizontal > 0 ? ZoomDirection.Up : ZoomDirection.Down;
+                                        ZoomDirection direction = wheelDelta > 0 ? ZoomDirection.Up : ZoomDirection.Down;
 
                                         // The zoom changes only when the zoom handler yields a
                                         // level. The same rule applies to keyboard zoom.

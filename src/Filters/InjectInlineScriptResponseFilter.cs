@@ -154,7 +154,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
 
             if (bytesToWrite > 0)
             {
-                GetTraceDataOut(_overflow.ToArray(), 0, (int)bytesToWrite);
+                TraceDataOut(_overflow.ToArray(), 0, (int)bytesToWrite);
 
                 dataOut.Write(_overflow.ToArray(), 0, (int)bytesToWrite);
                 dataOutWritten += bytesToWrite;
@@ -179,7 +179,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
 
             if (bytesToWrite > 0)
             {
-                GetTraceDataOut(bytesFromString, 0, (int)bytesToWrite);
+                TraceDataOut(bytesFromString, 0, (int)bytesToWrite);
 
                 dataOut.Write(bytesFromString, 0, (int)bytesToWrite);
                 dataOutWritten += bytesToWrite;
@@ -192,7 +192,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
             }
         }
 
-        private void GetTraceDataOut(byte[] bytes, int startIdx, int length)
+        private void TraceDataOut(byte[] bytes, int startIdx, int length)
         {
             if (Settings.TraceResponseFilter)
             {

@@ -66,10 +66,10 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
                 callback.Cancel();
             }
 
-            var cefDownloadItem = DownloadManager.ConvertFromCefItem(downloadItem);
+            var item = DownloadManager.ConvertFromCefItem(downloadItem);
             // Opens the file only when it has finished and its extension is allowed by the admin
             // settings. The start is asynchronous and swallows exceptions.
-            if (downloadItem.IsValid && downloadItem.IsComplete && DownloadManager.IsExecutionEnabled(cefDownloadItem))
+            if (downloadItem.IsValid && downloadItem.IsComplete && DownloadManager.IsExecutionEnabled(item))
             {
                 Log<Ambits.Chrome>.Verbose("Download completed, admin allows to execute files with this extension.... => Try to open " + downloadItem.FullPath);
                 SystemUtil.StartProcessWithoutExceptionsAsync(downloadItem.FullPath);

@@ -151,12 +151,12 @@ namespace com.sap.nw.nwbc.browser.chromium.util
             }
 
             // all others commands line parameters as a list
-            StringDictionary cefLogOptions = NwbcConfiguration.Instance.GetChromiumSettingsValue<StringDictionary>(CfgEnums.ChromiumCommandLines);
+            StringDictionary commandLines = NwbcConfiguration.Instance.GetChromiumSettingsValue<StringDictionary>(CfgEnums.ChromiumCommandLines);
             // Free-form command lines from the configuration come after the named switches. A key
             // that is already present makes Add throw, which aborts Init.
-            foreach (string key in cefLogOptions.Keys)
+            foreach (string key in commandLines.Keys)
             {
-                settings.CefCommandLineArgs.Add(key, cefLogOptions[key]);
+                settings.CefCommandLineArgs.Add(key, commandLines[key]);
             }
 
             sb.AppendLine("###### Command line arguments #####################################################################################################################################################");
@@ -238,9 +238,9 @@ namespace com.sap.nw.nwbc.browser.chromium.util
         /// Returns false when libcef.dll is missing; in that case the out version is an empty
         /// string.
         /// </summary>
-        private static bool LibCefIsOk(string cefBasPath, string cefVersion, out String libcefProductVersion)
+        private static bool LibCefIsOk(string cefBasePath, string cefVersion, out String libcefProductVersion)
         {
-            string cefLibFile = Path.Combine(cefBasPath, "libcef.dll");
+            string cefLibFile = Path.Combine(cefBasePath, "libcef.dll");
             libcefProductVersion = "";
 
             if (File.Exists(cefLibFile))

@@ -585,7 +585,7 @@ namespace com.sap.nw.nwbc.browser.chromium
 
         private void InvokeCloseCallback(bool completed)
         {
-            _browserCef.InvokeOnUiThreadIfRequired(() => { if (_finallyClosedCallback != null) { _finallyClosedCallback(completed); } });
+            _browserCef.InvokeOnUiThreadIfRequired(() => _finallyClosedCallback?.Invoke(completed));
         }
 
         private void BrowserCefOnIsBrowserInitializedChanged(object sender, IsBrowserInitializedChangedEventArgs isBrowserInitializedChangedEventArgs)
@@ -907,7 +907,7 @@ namespace com.sap.nw.nwbc.browser.chromium
             catch (Exception)
             {
                 // Fallback solution
-                _browserCef.InvokeOnUiThreadIfRequired(() => { if (_finallyClosedCallback != null) { _finallyClosedCallback(true); } });
+                InvokeCloseCallback(true);
             }
         }
 
@@ -997,8 +997,7 @@ namespace com.sap.nw.nwbc.browser.chromium
             }
             catch (Exception e)
             {
-                var msg = e.Message;
-                return new JavascriptResponse(false, msg);
+                return new JavascriptResponse(false, e.Message);
             }
         }
 
@@ -1027,7 +1026,6 @@ namespace com.sap.nw.nwbc.browser.chromium
         #region Disposing
         public void DisposeRemoteInstance()
         {
-            return;
         }
 
         public override void Dispose()
@@ -1143,8 +1141,7 @@ namespace com.sap.nw.nwbc.browser.chromium
         {
             get
             {
-                var item = new List<SearchFeatures> {model.api.runtime.SearchFeatures.Next, model.api.runtime.SearchFeatures.Previous, model.api.runtime.SearchFeatures.Restart, model.api.runtime.SearchFeatures.StartSearch, model.api.runtime.SearchFeatures.CaseSensitive, model.api.runtime.SearchFeatures.WholeWord};
-                return item;
+                return new List<SearchFeatures> {model.api.runtime.SearchFeatures.Next, model.api.runtime.SearchFeatures.Previous, model.api.runtime.SearchFeatures.Restart, model.api.runtime.SearchFeatures.StartSearch, model.api.runtime.SearchFeatures.CaseSensitive, model.api.runtime.SearchFeatures.WholeWord};
             }                                                                              
         }
 

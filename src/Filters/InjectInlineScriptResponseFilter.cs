@@ -57,9 +57,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Filters
             if (nonceValue.IsSet())
                 nonce = " nonce=\"" + nonceValue + "\" ";
 
-            _scriptToInject = "";
-
-            _scriptToInject += "<script" + nonce + "src=\"" + jsFileName + "\" type=\"text/javascript\"></script>";
+            _scriptToInject = "<script" + nonce + "src=\"" + jsFileName + "\" type=\"text/javascript\"></script>";
         }
         #endregion Construction
 

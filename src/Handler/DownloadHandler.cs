@@ -44,8 +44,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
             {
                 using (callback)
                 {
-                    String downloadpath = DownloadManager.GetDownloadPath(downloadItem.SuggestedFileName);
-                    callback.Continue(downloadpath, false);
+                    callback.Continue(DownloadManager.GetDownloadPath(downloadItem.SuggestedFileName), false);
                 }
             }
         }

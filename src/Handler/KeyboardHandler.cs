@@ -118,9 +118,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
                     if ( modifierKeys != ModifierKeys.None || inRange)
                     {
                         KeyGesture keyGesture = new KeyGesture(key, modifierKeys);
-                        bool result = OnKeyGesture.Invoke(keyGesture);
-
-                        return result;
+                        return OnKeyGesture.Invoke(keyGesture);
                     }
                 }
             }

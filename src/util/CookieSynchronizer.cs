@@ -89,7 +89,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
             var task = GetCookies(url);
             // HideScheduler makes any task started inside the continuation use the default
             // scheduler, not the caller's.
-            var ignore = task.ContinueWith(previous =>
+            _ = task.ContinueWith(previous =>
             {
                 if (previous.Status == TaskStatus.RanToCompletion)
                 {
@@ -144,7 +144,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 return;
             }
             var task = GetCookies(url);
-            var ignore = task.ContinueWith(previous =>
+            _ = task.ContinueWith(previous =>
             {
                 if (previous.Status == TaskStatus.RanToCompletion)
                 {
@@ -170,8 +170,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
         private async Task<List<Cookie>> GetCookies(string url)
         {
             //Start the visitor
-            var cookies = await Cef.GetGlobalCookieManager().VisitUrlCookiesAsync(url, true);
-            return cookies;
+            return await Cef.GetGlobalCookieManager().VisitUrlCookiesAsync(url, true);
         }
         /// <summary>
         /// Returns null for unnamed cookies or the value "0", so those never reach the store.

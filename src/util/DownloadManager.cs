@@ -54,10 +54,10 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 }
                 if (!string.IsNullOrEmpty(extension))
                 {
-                    extension = extension.TrimStart(new char[] { '.' }).ToLowerInvariant();
+                    extension = extension.TrimStart('.').ToLowerInvariant();
                     foreach (var webExt in ExtensionWhitelist)
                     {
-                        var whitelistExtension = webExt.TrimStart(new char[] { '.' }).ToLowerInvariant();
+                        var whitelistExtension = webExt.TrimStart('.').ToLowerInvariant();
                         if (extension.Equals(whitelistExtension, StringComparison.InvariantCultureIgnoreCase))
                         {
                             return true;
@@ -91,7 +91,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                     Log<TraceCef>.Verbose($"Try to find a prefix for the download file");
                     // The first candidate is the original name, already known to exist, so the
                     // loop runs at least once.
-                    while (File.Exists($"{Settings.DefaultDownloadPath}\\{newFilename}"))
+                    while (File.Exists(GetDownloadPath(newFilename)))
                     {
                         counter++;
                         newFilename = $"{filename} ({counter}){extension}";
@@ -108,7 +108,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
         /// </summary>
         public static BrowserDownloadItem ConvertFromCefItem(CefSharp.DownloadItem item)
         {
-            var mappedItem = new BrowserDownloadItem
+            return new BrowserDownloadItem
             {
                 Id = item.Id,
                 FileName = item.SuggestedFileName.IsSet() ? item.SuggestedFileName : item.OriginalUrl,
@@ -121,7 +121,6 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 IsCancelled = item.IsCancelled,
                 CurrentSpeed = item.CurrentSpeed
             };
-            return mappedItem;
         }
         public static void CopyToCefItem(BrowserDownloadItem item, CefSharp.DownloadItem downloadItem)
         {

@@ -39,12 +39,11 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 }
                 if (_popupOwners.ContainsKey(owner.InstanceNo) && !owner.HasPopups)
                 {
-                    var popupOwner = owner;
-                    if (popupOwner.Disposing)
+                    if (owner.Disposing)
                     {
                         Log<TraceCef>.Verbose("Last popup was disposed and removed from a popup owner => finally dispose also the ");
-                        ChromiumWebBrowser.Output($"[{popupOwner.InstanceNo}] Last children popup was disposed and removed => finally dispose the opener control");
-                        popupOwner.Browser.Dispose();
+                        ChromiumWebBrowser.Output($"[{owner.InstanceNo}] Last children popup was disposed and removed => finally dispose the opener control");
+                        owner.Browser.Dispose();
                         ChromiumWebBrowser.Output($"[{id}] Disposed the opener instance");
                     }
                     _popupOwners.Remove(owner.InstanceNo);

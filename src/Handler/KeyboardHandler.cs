@@ -1,6 +1,7 @@
 using CefSharp;
 using com.sap.nw.nwbc.browser.chromium.util;
 using System;
+using System.Windows.Forms;
 using System.Windows.Input;
 
 namespace com.sap.nw.nwbc.browser.chromium.Handler
@@ -51,12 +52,12 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
 
         public bool OnKeyEvent(IWebBrowser browserControl, IBrowser browser, KeyType type, int windowsKeyCode, int nativeKeyCode, CefEventFlags modifiers, bool isSystemKey)
         {
-            if (type == KeyType.RawKeyDown && windowsKeyCode == 0x7B)  // == WM_KEYDOWN; F12 key
+            if (type == KeyType.RawKeyDown && windowsKeyCode == (int)Keys.F12)  // == WM_KEYDOWN
             {
                 InternalShowDevTools?.Invoke();
                 return true;
             }
-            if (type == KeyType.RawKeyDown && windowsKeyCode == 0x74)  // == WM_KEYDOWN; F5 key
+            if (type == KeyType.RawKeyDown && windowsKeyCode == (int)Keys.F5)  // == WM_KEYDOWN
             {
                 UserRefresh?.Invoke();
                 return true;
@@ -65,29 +66,29 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
             // the gesture check below.
             if (type == KeyType.RawKeyDown && modifiers == CefEventFlags.ControlDown)  // == WM_KEYDOWN;  CONTROL keys
             {
-                // 0xBD and 0xBB are the minus and plus (equals) keys on the main keyboard; the
+                // OemMinus and Oemplus are the minus and plus (equals) keys on the main keyboard; the
                 // numpad keys are not matched here.
-                if (windowsKeyCode == 0xBD)
+                if (windowsKeyCode == (int)Keys.OemMinus)
                 {
                     UserZoomLevelChange?.Invoke(ZoomDirection.Down);
                     return true;
                 }
-                if (windowsKeyCode == 0xBB)
+                if (windowsKeyCode == (int)Keys.Oemplus)
                 {
                     UserZoomLevelChange?.Invoke(ZoomDirection.Up);
                     return true;
                 }
-                if ( windowsKeyCode == 0x30)
+                if ( windowsKeyCode == (int)Keys.D0)
                 {
                     UserZoomLevelChange?.Invoke(ZoomDirection.Reset);
                     return true;
                 }
-                if( windowsKeyCode == 0x4E)
+                if( windowsKeyCode == (int)Keys.N)
                 {
                     UserNewWindow?.Invoke();
                     return true;
                 }
-                if (windowsKeyCode == 0x52)
+                if (windowsKeyCode == (int)Keys.R)
                 {
                     UserRefresh?.Invoke();
                     return true;

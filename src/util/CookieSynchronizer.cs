@@ -2,13 +2,13 @@ using CefSharp;
 using com.sap.nw.nwbc.util;
 using com.sap.nw.nwbc.util.cookiestore;
 using com.sap.nw.nwbc.util.trace;
+using com.sap.nw.nwbc.util.trace.ambit;
 using System;
 using System.Collections.Generic;
 namespace com.sap.nw.nwbc.browser.chromium.util
 {
     using System.Threading.Tasks;
     using CefSharp.WinForms;
-    using TraceNwbc = global::com.sap.nw.nwbc.util.trace.ambit.Ambits.Chrome;
     /// <summary>
     /// Singleton that copies cookies both ways between the central cookie store and the global CEF
     /// cookie manager. It subscribes to store updates when first created.
@@ -107,7 +107,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 {
                     // The task is either still running (which should not happen) or got cancelled or an exception occurred.
                     // Trace the exception and ignore further handling
-                    Log<TraceNwbc>.Error($"Unexpected failure of calling SyncCookiesToLocalStore: {previous.Exception}");
+                    Log<Ambits.Chrome>.Error($"Unexpected failure of calling SyncCookiesToLocalStore: {previous.Exception}");
                 }
             }, TaskContinuationOptions.HideScheduler);
         }
@@ -160,7 +160,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 {
                     // The task is either still running (which should not happen) or got cancelled or an exception occurred.
                     // Trace the exception and ignore further handling
-                    Log<TraceNwbc>.Error($"Unexpected failure of calling CatchCookies: {previous.Exception}");
+                    Log<Ambits.Chrome>.Error($"Unexpected failure of calling CatchCookies: {previous.Exception}");
                 }
             }, TaskContinuationOptions.HideScheduler);
         }

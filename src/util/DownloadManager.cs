@@ -1,11 +1,11 @@
 using com.sap.nw.nwbc.config;
 using com.sap.nw.nwbc.util;
 using com.sap.nw.nwbc.util.trace;
+using com.sap.nw.nwbc.util.trace.ambit;
 using System;
 using System.IO;
 namespace com.sap.nw.nwbc.browser.chromium.util
 {
-    using TraceCef = global::com.sap.nw.nwbc.util.trace.ambit.Ambits.Chrome;
     /// <summary>
     /// Names downloads and decides whether a finished download may run. The static settings come
     /// from Init. Before Init, execution stays disabled because the whitelist is null.
@@ -78,7 +78,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
             var path = GetDownloadPath(suggestedFileName);
             if (File.Exists(path))
             {
-                Log<TraceCef>.Verbose($"The suggested filename exists in the current download folder => {path}");
+                Log<Ambits.Chrome>.Verbose($"The suggested filename exists in the current download folder => {path}");
                 if (suggestedFileName.IsSet())
                 {
                     // try to get extension
@@ -88,7 +88,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                     int counter = 0;
                     string newFilename = suggestedFileName;
                     // now try to find a prefix by adding a incremented counter
-                    Log<TraceCef>.Verbose($"Try to find a prefix for the download file");
+                    Log<Ambits.Chrome>.Verbose("Try to find a prefix for the download file");
                     // The first candidate is the original name, already known to exist, so the
                     // loop runs at least once.
                     while (File.Exists(GetDownloadPath(newFilename)))
@@ -96,11 +96,11 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                         counter++;
                         newFilename = $"{filename} ({counter}){extension}";
                     }
-                    Log<TraceCef>.Verbose($"The new suggested filename is => {newFilename}");
+                    Log<Ambits.Chrome>.Verbose($"The new suggested filename is => {newFilename}");
                     return newFilename;
                 }
             }
-            Log<TraceCef>.Verbose($"The suggested filename does not exist in the download foalder and can be used => {path}");
+            Log<Ambits.Chrome>.Verbose($"The suggested filename does not exist in the download foalder and can be used => {path}");
             return suggestedFileName;
         }
         /// <summary>

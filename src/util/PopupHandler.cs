@@ -1,11 +1,11 @@
 using CefSharp;
 using com.sap.nw.nwbc.util;
 using com.sap.nw.nwbc.util.trace;
+using com.sap.nw.nwbc.util.trace.ambit;
 using System.Collections.Generic;
 using System.Linq;
 namespace com.sap.nw.nwbc.browser.chromium.util
 {
-    using TraceCef = global::com.sap.nw.nwbc.util.trace.ambit.Ambits.Chrome;
     using CefSharp.WinForms;
     /// <summary>
     /// Tracks openers and their popups by browser id, so an opener marked for disposing is disposed
@@ -41,7 +41,7 @@ namespace com.sap.nw.nwbc.browser.chromium.util
                 {
                     if (owner.Disposing)
                     {
-                        Log<TraceCef>.Verbose("Last popup was disposed and removed from a popup owner => finally dispose also the ");
+                        Log<Ambits.Chrome>.Verbose("Last popup was disposed and removed from a popup owner => finally dispose also the ");
                         ChromiumWebBrowser.Output($"[{owner.InstanceNo}] Last children popup was disposed and removed => finally dispose the opener control");
                         owner.Browser.Dispose();
                         ChromiumWebBrowser.Output($"[{id}] Disposed the opener instance");

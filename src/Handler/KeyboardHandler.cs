@@ -102,7 +102,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
                     Key key = KeyInterop.KeyFromVirtualKey(windowsKeyCode);
                     ModifierKeys modifierKeys = ConvertModifier(modifiers);
 
-                    bool inRange = key >= Key.F1 && key <= Key.F24; // without modifiers only function keys are checked as shortcuts
+                    bool isFunctionKey = key >= Key.F1 && key <= Key.F24; // without modifiers only function keys are checked as shortcuts
                     // F10 alone is consumed without being passed to OnKeyGesture.
                     if ( modifierKeys == ModifierKeys.None && key == Key.F10) // + ALT alone is fine
                     {
@@ -116,7 +116,7 @@ namespace com.sap.nw.nwbc.browser.chromium.Handler
                         }
                     }
                     // OnKeyGesture must be assigned; it is invoked without a null check.
-                    if ( modifierKeys != ModifierKeys.None || inRange)
+                    if ( modifierKeys != ModifierKeys.None || isFunctionKey)
                     {
                         KeyGesture keyGesture = new KeyGesture(key, modifierKeys);
                         return OnKeyGesture.Invoke(keyGesture);

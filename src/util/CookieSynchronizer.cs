@@ -126,9 +126,9 @@ namespace com.sap.nw.nwbc.browser.chromium.util
             }
             var currentCookies = task.Result;
             string cookieRequestString = "";
-            foreach (var co in currentCookies)
+            foreach (var cookie in currentCookies)
             {
-                cookieRequestString += co.Name + "=" + co.Value + ";";
+                cookieRequestString += cookie.Name + "=" + cookie.Value + ";";
             }
             return cookieRequestString;
         }
